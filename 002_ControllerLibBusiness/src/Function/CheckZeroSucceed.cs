@@ -1,4 +1,3 @@
-using ControllerLib.Business.BarcodeRules;
 using ControllerLib.Business.Model;
 using Common;
 using static ControllerLib.Business.Function.DuFunction;

@@ -1,3 +1,4 @@
+using ControllerLib.Business.Model;
 using System.Collections.Generic;
 
 namespace ControllerLib.Business.Scales
