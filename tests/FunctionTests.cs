@@ -4,6 +4,9 @@ using System.Threading;
 using ControllerLib.Business.Function;
 using Xunit;
 
+// Timer and socket tests wait on the thread pool: running them beside each other starves it.
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
 namespace Tests
 {
     public class FunctionTests
@@ -11,18 +14,18 @@ namespace Tests
         [Fact]
         public void DuFunctionElapsesOncePerStartAndNotAfterStop()
         {
-            var countdown = new DuFunction(50);
+            var countdown = new DuFunction(200);
             var elapsed = new SemaphoreSlim(0);
             countdown.TimeElapsedComplete += () => elapsed.Release();
             for (int i = 0; i < 2; i++)
             {
                 countdown.Start();
                 Assert.True(elapsed.Wait(5000));
-                Assert.False(elapsed.Wait(300));
+                Assert.False(elapsed.Wait(500));
             }
             countdown.Start();
             countdown.Stop();
-            Assert.False(elapsed.Wait(300));
+            Assert.False(elapsed.Wait(500));
         }
 
         [Fact]
