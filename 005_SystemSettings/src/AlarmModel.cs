@@ -1,9 +1,6 @@
 using System;
 using System.Xml;
 using System.Xml.Serialization;
-using CommonModel;
-using ICSharpCode.SharpZipLib.Checksums;
-using ICSharpCode.SharpZipLib.Zip;
 using System.Windows.Forms;
 using System.Xml.XPath;
 using System.Diagnostics;
