@@ -139,7 +139,7 @@ namespace ScreenMonitor.Common
 
                 XmlReaderSettings settings = new XmlReaderSettings();
                 settings.IgnoreComments = true;//这个设置我们用到，配置文件中的注释可以不用到，
-                XmlReader reader = XmlReader.Create(AppDomain.CurrentDomain.BaseDirectory + "\\ScaleSetting.xml", settings);
+                using (XmlReader reader = XmlReader.Create(AppDomain.CurrentDomain.BaseDirectory + "\\ScaleSetting.xml", settings))
 
                 //文档加载
                 doc.Load(reader);
@@ -195,7 +195,7 @@ namespace ScreenMonitor.Common
 
                 XmlReaderSettings settings = new XmlReaderSettings();
                 settings.IgnoreComments = true;//这个设置我们用到，配置文件中的注释可以不用到，
-                XmlReader reader = XmlReader.Create(AppDomain.CurrentDomain.BaseDirectory + "\\ScaleSetting.xml", settings);
+                using (XmlReader reader = XmlReader.Create(AppDomain.CurrentDomain.BaseDirectory + "\\ScaleSetting.xml", settings))
 
                 //文档加载
                 doc.Load(reader);

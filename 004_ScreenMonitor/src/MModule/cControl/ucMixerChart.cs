@@ -192,7 +192,7 @@ namespace ScreenMonitor.MModule.cControl
             }
             catch (Exception ex)
             {
-                Common.Log.GetIns().WriteErrorLog(ex);
+                global::Common.Log.GetIns().WriteErrorLog(ex);
             }
         }
 
@@ -221,7 +221,7 @@ namespace ScreenMonitor.MModule.cControl
                     }
                     catch (Exception ex)
                     {
-                        Common.Log.GetIns().WriteErrorLog(ex);
+                        global::Common.Log.GetIns().WriteErrorLog(ex);
                     }
                     try
                     {
@@ -235,13 +235,13 @@ namespace ScreenMonitor.MModule.cControl
                     }
                     catch (Exception ex)
                     {
-                        Common.Log.GetIns().WriteErrorLog(ex);
+                        global::Common.Log.GetIns().WriteErrorLog(ex);
                     }
                 }
             }
             catch (Exception ex)
             {
-                Common.Log.GetIns().WriteErrorLog(ex);
+                global::Common.Log.GetIns().WriteErrorLog(ex);
             }
         }
         private void icmqttSystem_Connected()
@@ -375,7 +375,7 @@ namespace ScreenMonitor.MModule.cControl
                 }
                 catch (Exception ex)
                 {
-                    Common.Log.GetIns().WriteErrorLog(ex);
+                    global::Common.Log.GetIns().WriteErrorLog(ex);
                 }
             }
             finally
@@ -415,7 +415,7 @@ namespace ScreenMonitor.MModule.cControl
             }
             catch (Exception ex)
             {
-                Common.Log.GetIns().WriteErrorLog(ex);
+                global::Common.Log.GetIns().WriteErrorLog(ex);
             }
         }
         /// <summary>
@@ -451,7 +451,7 @@ namespace ScreenMonitor.MModule.cControl
             }
             catch (Exception ex)
             {
-                Common.Log.GetIns().WriteErrorLog(ex);
+                global::Common.Log.GetIns().WriteErrorLog(ex);
             }
         }
     }

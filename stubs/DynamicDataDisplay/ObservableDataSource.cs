@@ -1,0 +1,51 @@
+// Stand-in for the DynamicDataDisplay chart library (not served by any registry): a data source
+// that keeps its items and the mappings it is given.
+using System;
+using System.Collections.Generic;
+using System.Collections.ObjectModel;
+using System.Windows;
+using System.Windows.Threading;
+
+namespace Microsoft.Research.DynamicDataDisplay.DataSources
+{
+    public class ObservableDataSource<T>
+    {
+        public ObservableCollection<T> Collection { get; } = new ObservableCollection<T>();
+        public Func<T, double> XMapping { get; private set; }
+        public Func<T, double> YMapping { get; private set; }
+        public Func<T, Point> XYMapping { get; private set; }
+
+        public void SetXMapping(Func<T, double> mapping)
+        {
+            XMapping = mapping;
+        }
+
+        public void SetYMapping(Func<T, double> mapping)
+        {
+            YMapping = mapping;
+        }
+
+        public void SetXYMapping(Func<T, Point> mapping)
+        {
+            XYMapping = mapping;
+        }
+
+        /// <summary>
+        /// Adds at once on the dispatcher's thread (callers read Collection right after), else
+        /// queues the add to it.
+        /// </summary>
+        public void AppendAsync(Dispatcher dispatcher, T item)
+        {
+            if (dispatcher.CheckAccess())
+                Collection.Add(item);
+            else
+                dispatcher.BeginInvoke(new Action(() => Collection.Add(item)));
+        }
+
+        public void AppendMany(IEnumerable<T> items)
+        {
+            foreach (T item in items)
+                Collection.Add(item);
+        }
+    }
+}
