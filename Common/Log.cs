@@ -23,13 +23,13 @@ namespace Common
             return ins;
         }
 
-        public string FilePath { get; } = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "ErrorLog.txt");
+        private readonly string filePath = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "ErrorLog.txt");
 
         public void WriteErrorLog(Exception ex, LogType logType = LogType.Server)
         {
             lock (writeLock)
             {
-                File.AppendAllText(FilePath, $"{DateTime.Now:yyyy-MM-dd HH:mm:ss.fff} [{logType}] {ex}{Environment.NewLine}");
+                File.AppendAllText(filePath, $"{DateTime.Now:yyyy-MM-dd HH:mm:ss.fff} [{logType}] {ex}{Environment.NewLine}");
             }
         }
     }

@@ -11,23 +11,23 @@ namespace Microsoft.Research.DynamicDataDisplay.DataSources
     public class ObservableDataSource<T>
     {
         public ObservableCollection<T> Collection { get; } = new ObservableCollection<T>();
-        public Func<T, double> XMapping { get; private set; }
-        public Func<T, double> YMapping { get; private set; }
-        public Func<T, Point> XYMapping { get; private set; }
+        private Func<T, double> xMapping;
+        private Func<T, double> yMapping;
+        private Func<T, Point> xyMapping;
 
         public void SetXMapping(Func<T, double> mapping)
         {
-            XMapping = mapping;
+            xMapping = mapping;
         }
 
         public void SetYMapping(Func<T, double> mapping)
         {
-            YMapping = mapping;
+            yMapping = mapping;
         }
 
         public void SetXYMapping(Func<T, Point> mapping)
         {
-            XYMapping = mapping;
+            xyMapping = mapping;
         }
 
         /// <summary>
