@@ -43,6 +43,7 @@ namespace ControllerModel
     public class SysAlarmModel
     {
         public string AlarmGroup { get; set; }
+        public string AlarmCode { get; set; }
         public string AlarmMsg { get; set; }
         public string AlarmNote { get; set; }
     }

@@ -55,6 +55,9 @@ namespace Tests
             config.ReadXmlTodgv("Mixer", path, grid);
             Assert.Equal(new object[] { true, false, false, "12.5", "0" },
                 new[] { 0, 1, 2, 3, 4 }.Select(i => grid.Rows[i].Cells["IOValue"].Value));
+
+            config.ReadXmlTodgv("Missing", path, grid);
+            Assert.Equal("12.5", grid.Rows[3].Cells["IOValue"].Value);
             File.Delete(path);
         }
 

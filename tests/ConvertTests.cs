@@ -30,7 +30,7 @@ namespace Tests
             list.Add(a);
             list.AddRange(new[] { b, c });
             list.Insert(0, new Item());
-            Assert.Equal(new[] { 1, 1, 2, 0 }, inserts);
+            Assert.Equal(new[] { 0, 1, 2, 0 }, inserts);
 
             list.Remove(new Item());
             list.RemoveRange(1, 2);

@@ -82,8 +82,10 @@ namespace ControllerDAL
 	     // the expression invalid.
 	     XmlNode nodeGroup = xml.SelectSingleNode("//IOGroup[@Name = '" + IOGroup + "']");
 
-	     // If no group matches, nodeGroup is null and the foreach throws, unlike WriteDtToXml,
-	     // which checks for null.
+	     // If no group matches, nothing is read and the grid keeps its values, as WriteDtToXml
+	     // leaves the file alone.
+	     if (nodeGroup == null)
+	      return;
 	     foreach (XmlElement element in nodeGroup)
 	     {
 	      for (int i = 0; i < dgv.Rows.Count; i++)

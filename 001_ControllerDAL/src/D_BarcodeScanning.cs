@@ -142,9 +142,8 @@ namespace ControllerDAL
 	   try
 	   {
 	    StringBuilder sb = new StringBuilder();
-	    // AlarmMsg fills both the AlarmCode and AlarmMsg columns.
 	    sb.AppendFormat("insert into t_SYS_AlarmLog(AlarmGroup,AlarmTime,AlarmCode,AlarmMsg,Notes) values('{0}',getdate(),'{1}','{2}','{3}')",
-	     new object[] { SqlEscape(am.AlarmGroup), SqlEscape(am.AlarmMsg), SqlEscape(am.AlarmMsg), SqlEscape(am.AlarmNote) });
+	     new object[] { SqlEscape(am.AlarmGroup), SqlEscape(am.AlarmCode), SqlEscape(am.AlarmMsg), SqlEscape(am.AlarmNote) });
 	    dbo.ExecuteNonQuery(sb.ToString());
 	   }
 	   catch

@@ -3,6 +3,7 @@ using System.Linq;
 using System.Text;
 using System.Data;
 using dbHelper;
+using Common;
 
 namespace FormSystem.DAL.Forms
 {
@@ -33,7 +34,7 @@ namespace FormSystem.DAL.Forms
             try
             {
                 string from = From.ToString("yyyy-MM-dd");
-                string to =To.AddDays(1).Date.AddSeconds(-1).ToString("yyyy-MM-dd");
+                string to =To.AddDays(1).Date.AddSeconds(-1).ToString(DateFormatConst.DBDateTimeFormat);
                
                 StringBuilder sql = new StringBuilder();
 

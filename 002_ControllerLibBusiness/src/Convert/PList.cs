@@ -21,9 +21,7 @@ namespace ControllerLib.Business.Convert
             base.Add(item);
             if (null != OnInsert)
             {
-                // The index reported is Count after the add, one past the item's position. For
-                // example, the first Add reports 1.
-                OnInsert(this, new NListEventArgs<T>(item, this.Count));
+                OnInsert(this, new NListEventArgs<T>(item, this.Count - 1));
             }
         }
         new public void Insert(int index, T item)
