@@ -59,9 +59,9 @@ namespace ControllerDAL
 	    DataTable dt = dbo.ExecuteDataTable(sb.ToString());
 	    if (dt.Rows.Count > 0)
 	    {
-	     // Only the first row is checked: a barcode with no tank or no channel on this machine is
-	     // rejected with 92.
-	     if (int.Parse(dt.Rows[0]["BucketNo"].ToString()) == 0 || int.Parse(dt.Rows[0]["ChannelType"].ToString()) == 0)
+	     // A barcode with no tank that has a channel on this machine is rejected with 92; the
+	     // loops below skip the rows of its other tanks.
+	     if (dt.Rows.Cast<DataRow>().All(r => int.Parse(r["BucketNo"].ToString()) == 0 || int.Parse(r["ChannelType"].ToString()) == 0))
 	     {
 	      ErrorNo = 92;//设备未配置贮料罐
 	     }
@@ -73,6 +73,8 @@ namespace ControllerDAL
 	      {
 	       foreach (DataRow item in dt.Rows)
 	       {
+	        if (int.Parse(item["BucketNo"].ToString()) == 0 || int.Parse(item["ChannelType"].ToString()) == 0)
+	         continue;
 	        bsm = new BarcodeScanningModel();
 	        int ChannelType = int.Parse(item["ChannelType"].ToString());
 	        // ChannelType is a 1-based index into ScaleType: with "PW" and type 2, the letter is
@@ -87,7 +89,7 @@ namespace ControllerDAL
 	      else
 	       ErrorNo = 93;//条码已使用
 	     }
-	     else if (DateTime.Parse(dt.Rows[0]["ExpirationDate"].ToString()) < DateTime.Now)
+	     else if (dt.Rows[0]["ExpirationDate"].ToString() != "" && DateTime.Parse(dt.Rows[0]["ExpirationDate"].ToString()) < DateTime.Now)
 	     {
 	      // Expired material is accepted when the expiry check is turned off; otherwise it is
 	      // rejected with 94.
@@ -95,6 +97,8 @@ namespace ControllerDAL
 	      {
 	       foreach (DataRow item in dt.Rows)
 	       {
+	        if (int.Parse(item["BucketNo"].ToString()) == 0 || int.Parse(item["ChannelType"].ToString()) == 0)
+	         continue;
 	        bsm = new BarcodeScanningModel();
 	        int ChannelType = int.Parse(item["ChannelType"].ToString());
 	        ChannelType = ScaleType.Substring(ChannelType - 1, 1) == "P" ? 1 : 3;//有可能是单秤单卸
@@ -111,6 +115,8 @@ namespace ControllerDAL
 	     {
 	      foreach (DataRow item in dt.Rows)
 	      {
+	       if (int.Parse(item["BucketNo"].ToString()) == 0 || int.Parse(item["ChannelType"].ToString()) == 0)
+	        continue;
 	       bsm = new BarcodeScanningModel();
 	       int ChannelType = int.Parse(item["ChannelType"].ToString());
 	       ChannelType = ScaleType.Substring(ChannelType - 1, 1) == "P" ? 1 : 3;//有可能是单秤单卸

@@ -98,8 +98,9 @@ namespace ControllerDAL
 
 	    StringBuilder sb = new StringBuilder();
 	    sb.AppendLine(" update t_BAS_BasicDataChange ");
-	    // Without a where clause, every row gets the same new GUID.
-	    sb.AppendLine(string.Format(" set DataChangeGUID = '{0}' ", System.Guid.NewGuid().ToString("N")));
+	    // Without a where clause, every row gets the central GUID, so IsBasicDataChange then finds
+	    // a match until the central data changes again.
+	    sb.AppendLine(" set DataChangeGUID = (select top 1 DataChangeGUID from Tanks2.AMMWS.dbo.t_BAS_BasicDataChange) ");
 
 	    int i = dbo.ExecuteNonQuery(sb.ToString());
 
