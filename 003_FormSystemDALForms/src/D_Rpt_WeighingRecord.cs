@@ -50,7 +50,7 @@ namespace FormSystem.DAL.Forms
                 sql.AppendLine("group by WorkOrderNo)  t6 on  t6.WorkOrderNo =  t1.WorkOrderNo ");
                 sql.AppendLine("left join  t_MFG_WorkOrder t2 on t2.WorkOrderNo = t1.WorkOrderNo ");
                 sql.AppendLine("left join t_MFG_Formula t3 on t3.GUID = t2.FormulaGUID ");
-                sql.AppendLine("group by t3.FormulaCode,t3.FormulaName ,t6.NGBatch ");
+                sql.AppendLine("group by t3.FormulaCode,t3.FormulaName ,t1.WorkOrderNo,t6.NGBatch ");
                 sql.AppendLine(") tt group by  FormulaCode,FormulaName)tn ");
               
 
