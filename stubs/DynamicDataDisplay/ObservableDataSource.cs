@@ -31,8 +31,7 @@ namespace Microsoft.Research.DynamicDataDisplay.DataSources
         }
 
         /// <summary>
-        /// Adds at once on the dispatcher's thread (callers read Collection right after), else
-        /// queues the add to it.
+        /// Adds at once on the dispatcher's thread, else queues the add to it.
         /// </summary>
         public void AppendAsync(Dispatcher dispatcher, T item)
         {

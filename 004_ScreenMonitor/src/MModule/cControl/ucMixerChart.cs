@@ -272,11 +272,10 @@ namespace ScreenMonitor.MModule.cControl
                             pXMax.AppendAsync(Dispatcher, new MixerRealTimeParameterNotify() { OrderRank = 0, OrderRankTimeSpan = new System.TimeSpan(0, 0, ChartXYMaximum.Count() > 0 ? ChartXYMaximum[0] : 300) });
                             pX2Max.AppendAsync(Dispatcher, new MixerRealTimeParameterNotify() { OrderRank = 0, OrderRankTimeSpan = new System.TimeSpan(0, 0, ChartXYMaximum.Count() > 0 ? ChartXYMaximum[0] : 300) });
                             listmixerParams.Clear();
-                            // Each axis maps 0 to a zero TimeSpan and 1 to the window end (480 s).
-                            // The marker was just appended through AppendAsync, so this reads it
-                            // from Collection right away.
-                            TimeSpanAxis.SetConversion(0, new TimeSpan(0), 1, pX2Max.Collection.LastOrDefault().OrderRankTimeSpan);
-                            TimeSpanAxis1.SetConversion(0, new TimeSpan(0), 1, pXMax.Collection.LastOrDefault().OrderRankTimeSpan);
+                            // Each axis maps 0 to a zero TimeSpan and 1 to the window end (480 s),
+                            // the time of the marker that AppendAsync may add only later.
+                            TimeSpanAxis.SetConversion(0, new TimeSpan(0), 1, new System.TimeSpan(0, 0, ChartXYMaximum.Count() > 0 ? ChartXYMaximum[0] : 300));
+                            TimeSpanAxis1.SetConversion(0, new TimeSpan(0), 1, new System.TimeSpan(0, 0, ChartXYMaximum.Count() > 0 ? ChartXYMaximum[0] : 300));
                             CurrentBatch = mixerWorkOrderNotify.CurrentBatch;
                             WorkOrderNo = mixerWorkOrderNotify.WorkOrderNo;
                         }
@@ -291,16 +290,22 @@ namespace ScreenMonitor.MModule.cControl
                         // so point n sits at n+1 seconds (the first point is at 1 s). Each point
                         // is one second apart no matter how much real time passed between
                         // work-order messages.
-                        MixerRealTimeParameterNotify newp = new MixerRealTimeParameterNotify()
+                        // The readings are taken under the lock that the real-time handler
+                        // holds while it stores a message, so a point never mixes two messages.
+                        MixerRealTimeParameterNotify newp;
+                        lock (realTimeParameterNotify)
                         {
-                            OrderRank = sort++,
-                            OrderRankTimeSpan = new System.TimeSpan(0, 0, sort),
-                            ActCurrent = realTimeParameterNotify.ActCurrent,
-                            ActPower = realTimeParameterNotify.ActPower,
-                            ActPressure = realTimeParameterNotify.ActPressure,
-                            ActSpeed = realTimeParameterNotify.ActSpeed,
-                            ActTemp = realTimeParameterNotify.ActTemp
-                        };
+                            newp = new MixerRealTimeParameterNotify()
+                            {
+                                OrderRank = sort++,
+                                OrderRankTimeSpan = new System.TimeSpan(0, 0, sort),
+                                ActCurrent = realTimeParameterNotify.ActCurrent,
+                                ActPower = realTimeParameterNotify.ActPower,
+                                ActPressure = realTimeParameterNotify.ActPressure,
+                                ActSpeed = realTimeParameterNotify.ActSpeed,
+                                ActTemp = realTimeParameterNotify.ActTemp
+                            };
+                        }
                         listmixerParams.Add(newp);
                         // Every tick the five sources are emptied and refilled from the whole
                         // window. This keeps them in step with the list after RemoveAt has dropped
@@ -366,8 +371,8 @@ namespace ScreenMonitor.MModule.cControl
                             pXMax.AppendAsync(Dispatcher, new MixerRealTimeParameterNotify() { OrderRank = 0, OrderRankTimeSpan = new System.TimeSpan(0, 0, ChartXYMaximum.Count() > 0 ? ChartXYMaximum[0] : 300) });
                             // 添加终点，这个非常重要
                             pX2Max.AppendAsync(Dispatcher, new MixerRealTimeParameterNotify() { OrderRank = 0, OrderRankTimeSpan = new System.TimeSpan(0, 0, ChartXYMaximum.Count() > 0 ? ChartXYMaximum[0] : 300) });
-                            TimeSpanAxis.SetConversion(0, new TimeSpan(0), 1, pX2Max.Collection.LastOrDefault().OrderRankTimeSpan);
-                            TimeSpanAxis1.SetConversion(0, new TimeSpan(0), 1, pXMax.Collection.LastOrDefault().OrderRankTimeSpan);
+                            TimeSpanAxis.SetConversion(0, new TimeSpan(0), 1, new System.TimeSpan(0, 0, ChartXYMaximum.Count() > 0 ? ChartXYMaximum[0] : 300));
+                            TimeSpanAxis1.SetConversion(0, new TimeSpan(0), 1, new System.TimeSpan(0, 0, ChartXYMaximum.Count() > 0 ? ChartXYMaximum[0] : 300));
                             plotter.Viewport.FitToView();
                             plotter2.Viewport.FitToView();
                         }
@@ -398,6 +403,7 @@ namespace ScreenMonitor.MModule.cControl
                 // A payload that deserializes to null, or to a type other than MixerMonitor,
                 // leaves the previous readings in place.
                 if (null != p)
+                lock (realTimeParameterNotify)
                 {
                     // The set values are stored here even though only the actual values feed the
                     // curves.
