@@ -50,16 +50,15 @@ namespace ControllerLib.Business.Component
                     {
                         //开始位置
                         double AlarmInitialPosition = 1920;
-                        // A failed TryParse sets the out value to 0, not 1920, so a bad config
-                        // entry puts the banner start position at 0.
-                        double.TryParse(systemConfig["AlarmInitialPosition"].ToString(), out AlarmInitialPosition);
-                        FromStation = AlarmInitialPosition;
+                        // A value that does not parse keeps the default start position of 1920.
+                        if (double.TryParse(systemConfig["AlarmInitialPosition"].ToString(), out AlarmInitialPosition))
+                            FromStation = AlarmInitialPosition;
 
                         //移动速度
                         int AlarmMovingSpeed = 96;
-                        // As above, an unparseable speed becomes 0 rather than 96.
-                        int.TryParse(systemConfig["AlarmMovingSpeed"].ToString(), out AlarmMovingSpeed);
-                        WidthSpeed = AlarmMovingSpeed;
+                        // As above, an unparseable speed keeps the default of 96.
+                        if (int.TryParse(systemConfig["AlarmMovingSpeed"].ToString(), out AlarmMovingSpeed))
+                            WidthSpeed = AlarmMovingSpeed;
                     }
                 }
 
@@ -91,7 +90,7 @@ namespace ControllerLib.Business.Component
                         ClientHandle = AlarmItem.ClientHandle,
                         AlarmType = AlarmItem.Type,
                         Type = Type,
-                        Description = AlarmLanguage[Type] != null ? (AlarmLanguage[Type].ContainsKey(AlarmItem.LanguageCode) ? AlarmLanguage[Type][AlarmItem.LanguageCode].ToString() : AlarmItem.Description) : AlarmItem.Description,
+                        Description = AlarmLanguage.ContainsKey(Type) && AlarmLanguage[Type] != null ? (AlarmLanguage[Type].ContainsKey(AlarmItem.LanguageCode) ? AlarmLanguage[Type][AlarmItem.LanguageCode].ToString() : AlarmItem.Description) : AlarmItem.Description,
                         LanguageCode = AlarmItem.LanguageCode
                     });
                 }
@@ -129,7 +128,7 @@ namespace ControllerLib.Business.Component
                                 ClientHandle = AlarmItem.ClientHandle,
                                 AlarmType = AlarmItem.Type,
                                 Type = Type,
-                                Description = AlarmLanguage[Type] != null ? (AlarmLanguage[Type].ContainsKey(AlarmItem.LanguageCode) ? AlarmLanguage[Type][AlarmItem.LanguageCode].ToString() : AlarmItem.Description) : AlarmItem.Description,
+                                Description = AlarmLanguage.ContainsKey(Type) && AlarmLanguage[Type] != null ? (AlarmLanguage[Type].ContainsKey(AlarmItem.LanguageCode) ? AlarmLanguage[Type][AlarmItem.LanguageCode].ToString() : AlarmItem.Description) : AlarmItem.Description,
                                 LanguageCode = AlarmItem.LanguageCode,
                                 Level = AlarmItem.Byte
                             });
@@ -161,7 +160,7 @@ namespace ControllerLib.Business.Component
                     {
                         // Editing descriptions in place raises no insert or delete event, so the
                         // banner text is rebuilt explicitly below.
-                        item.Description = AlarmLanguage[item.Type] != null ? (AlarmLanguage[item.Type].ContainsKey(item.LanguageCode) ? AlarmLanguage[item.Type][item.LanguageCode].ToString() : item.Description) : item.Description;
+                        item.Description = AlarmLanguage.ContainsKey(item.Type) && AlarmLanguage[item.Type] != null ? (AlarmLanguage[item.Type].ContainsKey(item.LanguageCode) ? AlarmLanguage[item.Type][item.LanguageCode].ToString() : item.Description) : item.Description;
                     }
                     AlarmModels_OnChange(null, null);
                     RefreshAlarmList();

@@ -33,7 +33,7 @@ namespace ControllerLib.Business.Component
 
                     // The scale is found by its type. When no scale matches, or there is no active
                     // work order, the else branch only logs.
-                    ScaleEx scaleEx = HostScales.Where(sp => sp.ScaleProperty.ScaleType == ScaleProperty.ScaleType)
+                    ScaleEx scaleEx = HostScales.Where(sp => sp != null && sp.ScaleProperty.ScaleType == ScaleProperty.ScaleType)
                         .FirstOrDefault();
                     if (scaleEx != null && scaleEx.MeasuringSection != null && !string.IsNullOrWhiteSpace(scaleEx.MeasuringSection.WorkOrderNo))
                     {
@@ -120,7 +120,7 @@ namespace ControllerLib.Business.Component
         {
             try
             {
-                ScaleEx scaleEx = HostScales.Where(sp => sp.ScaleProperty.ScaleType == ScaleProperty.ScaleType)
+                ScaleEx scaleEx = HostScales.Where(sp => sp != null && sp.ScaleProperty.ScaleType == ScaleProperty.ScaleType)
                         .FirstOrDefault();
                 // A middle scale empties its holding bucket when the discharge flag completes.
                 // Other scales discharge directly. scaleEx is used without a null check, so an
@@ -153,7 +153,7 @@ namespace ControllerLib.Business.Component
                     arrLog.Add("计量磅秤排料完成");
                     Log.GetIns().WriteReadmeLog(arrLog, LogType.MemoryData, ScaleProperty.ScaleType.ToString());
 
-                    ScaleEx scaleEx = HostScales.Where(sp => sp.ScaleProperty.ScaleType == ScaleProperty.ScaleType)
+                    ScaleEx scaleEx = HostScales.Where(sp => sp != null && sp.ScaleProperty.ScaleType == ScaleProperty.ScaleType)
                         .FirstOrDefault();
                     if (scaleEx != null && scaleEx.MeasuringSection != null && !string.IsNullOrWhiteSpace(scaleEx.MeasuringSection.WorkOrderNo))
                     {
@@ -283,7 +283,7 @@ namespace ControllerLib.Business.Component
                     arrLog.Add("检重完成");
                     Log.GetIns().WriteReadmeLog(arrLog, LogType.MemoryData, ScaleProperty.ScaleType.ToString());
 
-                    ScaleEx scaleEx = HostScales.Where(sp => sp.ScaleProperty.ScaleType == ScaleProperty.ScaleType)
+                    ScaleEx scaleEx = HostScales.Where(sp => sp != null && sp.ScaleProperty.ScaleType == ScaleProperty.ScaleType)
                         .FirstOrDefault();
                     if (scaleEx != null && scaleEx.MeasuringSection != null && !string.IsNullOrWhiteSpace(scaleEx.MeasuringSection.WorkOrderNo))
                     {
@@ -376,7 +376,7 @@ namespace ControllerLib.Business.Component
             {
                 lock (lockMiddleDischargeComplete)
                 {
-                    ScaleEx scaleEx = HostScales.Where(sp => sp.ScaleProperty.ScaleType == ScaleProperty.ScaleType)
+                    ScaleEx scaleEx = HostScales.Where(sp => sp != null && sp.ScaleProperty.ScaleType == ScaleProperty.ScaleType)
                             .FirstOrDefault();
                     if (scaleEx != null)
                     {

@@ -386,7 +386,7 @@ namespace ControllerLib.Business.Component
                                 {
                                     try
                                     {
-                                        ScaleEx ItemScale = HostScales.Where(sp => sp.ScaleProperty.ScaleType == ItemDischarge.ScaleType).FirstOrDefault();
+                                        ScaleEx ItemScale = HostScales.Where(sp => sp != null && sp.ScaleProperty.ScaleType == ItemDischarge.ScaleType).FirstOrDefault();
                                         short tmpLine = 0;
                                         // Every scale gets its own worker and all workers start
                                         // together, so each Interval counts from the moment

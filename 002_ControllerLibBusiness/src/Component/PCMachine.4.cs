@@ -394,7 +394,7 @@ namespace ControllerLib.Business.Component
 
                     // Metering is under way if any host scale has at least one conduit state true.
                     // A null HostScales gives false.
-                    int count = HostScales.Count(se => se.ConduitStateValues.Any(v => v.Value == true));
+                    int count = HostScales.Count(se => se != null && se.ConduitStateValues.Any(v => v.Value == true));
                     if (count > 0)
                     {
                         return true;
@@ -473,7 +473,7 @@ namespace ControllerLib.Business.Component
 
                         ItemScaleFormula.CurrentBatch = workOrderModel.CurrentBatch;
                         ItemScaleFormula.Batch = workOrderModel.TargetBatch;
-                        ScaleEx hostScale = HostScales.Where(sp => sp.ScaleProperty.ScaleType == ItemScaleFormula.ScaleType).FirstOrDefault();
+                        ScaleEx hostScale = HostScales.Where(sp => sp != null && sp.ScaleProperty.ScaleType == ItemScaleFormula.ScaleType).FirstOrDefault();
                         if (hostScale != null)
                         {
                             hostScale.MeasurementStart(1);

@@ -79,14 +79,11 @@ namespace ControllerLib.Business.Component
                         UpdateBatch = CurrentQueueWorkOrder.ScaleFormulaModels.Max(b => b.CurrentBatch);
                     }
                     // When the order is cut short, the requested end batch is used only if it
-                    // exceeds the order's own current batch. For example, with current batch 3,
+                    // exceeds the batch reached above. For example, with batch 3 reached,
                     // EndBatch 6 gives 6, while EndBatch 2 or the default 0 keeps 3.
                     if (WorkOrderEnd)
                     {
-                        // This compares against CurrentBatch and not against the scale maximum
-                        // taken above, so with continuous batching EndBatch can replace a higher
-                        // scale batch.
-                        if (EndBatch > CurrentQueueWorkOrder.CurrentBatch)
+                        if (EndBatch > UpdateBatch)
                         {
                             UpdateBatch = EndBatch;
                         }
@@ -397,9 +394,9 @@ namespace ControllerLib.Business.Component
                     }
                 }
             }
-            catch (Exception)
+            catch (Exception ex)
             {
-
+                Log.GetIns().WriteErrorLog(ex, Log.LogType.StationSys);
             }
         }
         #endregion
@@ -589,6 +586,8 @@ namespace ControllerLib.Business.Component
                 if (icmqttRealTime == null || HostScales == null) return;
                 for (int j = 0; j < HostScales.Length; j++)
                 {
+                    // A scale slot with no server configured stays empty and is not published.
+                    if (HostScales[j] == null) continue;
                     string topic = String.Format("monitor/json/M/{0}/ScaleRealTime/{1}", MachineAttribute.MachineID, (int)HostScales[j].ScaleProperty.ScaleType);
                     MonitorJsonFormat.ScaleRealTime scalertm = new MonitorJsonFormat.ScaleRealTime();
                     //信号
@@ -605,8 +604,7 @@ namespace ControllerLib.Business.Component
                     scalertm.MiddleScaleValue = (decimal)HostScales[j].ScaleProperty.MiddleScaleValue;
                     scalertm.TotalMeteringValue = (decimal)HostScales[j].ScaleProperty.TotalMeteringValue;
                     scalertm.BlowerState = HostScales[j].ScaleProperty.FanRun;
-                    // DischargeValve takes the same alarm state value as ScaleAlarm.
-                    scalertm.DischargeValve = HostScales[j].AlarmStateValue.Value;
+                    scalertm.DischargeValve = HostScales[j].ScaleProperty.DischargeValve;
 
                     string strSerialize = JsonConvert.SerializeObject(scalertm);
                     icmqttRealTime.Publish(topic, strSerialize, MqttQualityOfServiceLevel.AtMostOnce);
@@ -628,18 +626,20 @@ namespace ControllerLib.Business.Component
                 if (icmqttRealTime == null) return;
                 string topic = String.Format("monitor/json/M/{0}/BucketStockList", MachineAttribute.MachineID);
                 List<MonitorJsonFormat.BucketStockModel> arrStock = new List<MonitorJsonFormat.BucketStockModel>();
-                // Enumerated without ListLock while the load task may still be appending, so an
-                // early cycle can send a partial list or throw and skip the send.
-                foreach (BucketStockModel bm in BucketStockModels)
+                // Enumerated under ListLock, which the load task holds while it fills the list.
+                lock (MachineAttribute.ListLock)
                 {
-                    arrStock.Add(new MonitorJsonFormat.BucketStockModel()
+                    foreach (BucketStockModel bm in BucketStockModels)
                     {
-                        AreaNo = bm.AreaNo,
-                        BucketNo = bm.BucketNo,
-                        MaterialNo = bm.MaterialNo,
-                        MaterialName = bm.MaterialName,
-                        MaterialStock = bm.MaterialStock
-                    });
+                        arrStock.Add(new MonitorJsonFormat.BucketStockModel()
+                        {
+                            AreaNo = bm.AreaNo,
+                            BucketNo = bm.BucketNo,
+                            MaterialNo = bm.MaterialNo,
+                            MaterialName = bm.MaterialName,
+                            MaterialStock = bm.MaterialStock
+                        });
+                    }
                 }
                 string strSerialize = JsonConvert.SerializeObject(arrStock);
                 icmqttRealTime.Publish(topic, strSerialize, MqttQualityOfServiceLevel.AtMostOnce);
@@ -723,7 +723,7 @@ namespace ControllerLib.Business.Component
                 {
                     for (int j = 0; j < HostScales.Count(); j++)
                     {
-                        HostScales[j].OpcDispose();
+                        HostScales[j]?.OpcDispose();
                     }
                 }
                 if (MachineOpcuaSession != null)

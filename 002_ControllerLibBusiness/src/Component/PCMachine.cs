@@ -293,8 +293,8 @@ namespace ControllerLib.Business.Component
         }
         /// <summary>
         /// Everything that depends on the machine session is built here, once it connects. If the
-        /// session connects again, this runs again and adds new handshakes, groups and another
-        /// control thread.
+        /// session connects again, this runs again and adds new handshakes and groups; the control
+        /// thread is started only once.
         /// </summary>
         void MachineOpcuaSession_ConnectComplete(bool Status)
         {
@@ -383,8 +383,13 @@ namespace ControllerLib.Business.Component
                     foolProofing.InitLoadBarcodeScan();
                 }
                 //启动控制线程
-                threadControl = new Thread(new ParameterizedThreadStart(ControlThread));
-                threadControl.Start();
+                // Started on the first connect only: its loop goes on using the groups that a
+                // reconnect builds anew. As a background thread it ends with the program.
+                if (threadControl == null)
+                {
+                    threadControl = new Thread(new ParameterizedThreadStart(ControlThread)) { IsBackground = true };
+                    threadControl.Start();
+                }
                 Restart(false);
             }
             catch (Exception ex)
@@ -438,7 +443,7 @@ namespace ControllerLib.Business.Component
             try
             {
                 // The scale is matched by type, and the first match is used.
-                ScaleEx scale = this.HostScales.Where(sp => sp.ScaleProperty.ScaleType == ScaleProperty.ScaleType).FirstOrDefault();
+                ScaleEx scale = this.HostScales.Where(sp => sp != null && sp.ScaleProperty.ScaleType == ScaleProperty.ScaleType).FirstOrDefault();
                 // Only the first work order in production is used. If none is in production,
                 // nothing is sent and the fact is only logged.
                 WorkOrderModel workOrderModel = listWorkOrders.Where(wps => wps.WorkOrderProductionEnum == WorkOrderProductionEnum.InProduction).FirstOrDefault();

@@ -194,8 +194,9 @@ namespace ControllerLib.Business.Component
                     MachineOpcuaSession.ConnectComplete += MachineOpcuaSession_ConnectComplete;
                     MachineOpcuaSession.Create();
                 }
-                // SystemZJConfig and MachineZJServer are not set in this class. If they are still
-                // null here, this session is created with null arguments.
+                // The system PLC server is the one numbered 1000.
+                MachineZJServer = OpcServers.Where(nn => nn.Num == 1000).FirstOrDefault();
+                SystemZJConfig = new ZJConfig(MachineZJServer);
                 MachineSystemSession = new ZJSession(SystemZJConfig, MachineZJServer);
                 MachineSystemSession.ConnectComplete += MachineSystemSession_ConnectComplete;
                 MachineSystemSession.Create();

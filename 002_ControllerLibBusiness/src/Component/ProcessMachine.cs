@@ -643,7 +643,8 @@ namespace ControllerLib.Business.Component
         {
             try
             {
-                if (icmqttRealTime == null) return;
+                // Without a rubber scale there is no production to publish.
+                if (icmqttRealTime == null || RubberScale == null) return;
                 //主题内容
                 string topic = string.Format("monitor/json/M/{0}/CurrentProductions", MachineAttribute.MachineID);
                 RubberModel mixer = new RubberModel();

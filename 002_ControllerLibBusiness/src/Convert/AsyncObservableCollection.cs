@@ -52,7 +52,7 @@ namespace ControllerLib.Business.Convert
             }
             catch (Exception ex)
             {
-
+                Log.GetIns().WriteErrorLog(ex, Log.LogType.Server);
             }
         }
 		protected override void OnPropertyChanged(PropertyChangedEventArgs e)
@@ -83,7 +83,7 @@ namespace ControllerLib.Business.Convert
             }
             catch (Exception ex)
             {
-
+                Log.GetIns().WriteErrorLog(ex, Log.LogType.Server);
             }
             
         }
@@ -190,9 +190,8 @@ namespace ControllerLib.Business.Convert
         
         public event NotifyCollectionChangedEventHandler CollectionChanged;
         /// <summary>
-        /// The clear and refill themselves run later on the dispatcher, so Count does not change
-        /// until then. The source sequence is enumerated only at that point, so it must not change
-        /// in the meantime.
+        /// The clear and refill run at once on the calling thread, so an item added afterwards is
+        /// kept; only the single Reset is raised later on the dispatcher.
         /// </summary>
         public void AddRange(IEnumerable<T> collection)
         {
@@ -200,21 +199,21 @@ namespace ControllerLib.Business.Convert
             {
                 lock (LockRefresh)
                 {
+                    // Uses base methods so that a single Reset is raised after
+                    // refilling, and not one event per item.
+                    base.ClearItems();
+                    int index = 0;
+                    foreach (T child in collection)
+                    {
+                        index = Count;
+                        base.InsertItem(index, child);
+                    }
                     System.Windows.Application.Current.Dispatcher.BeginInvoke(new Action(() =>
                     {
                         try
                         {
                             lock (LockRefresh)
                             {
-                                // Uses base methods so that a single Reset is raised after
-                                // refilling, and not one event per item.
-                                base.ClearItems();
-                                int index = 0;
-                                foreach (T child in collection)
-                                {
-                                    index = Count;
-                                    base.InsertItem(index, child);
-                                }
                                 NotifyCollectionChangedEventArgs e = new NotifyCollectionChangedEventArgs(NotifyCollectionChangedAction.Reset);
                                 if (CollectionChanged != null)
                                 {
@@ -285,7 +284,7 @@ namespace ControllerLib.Business.Convert
                         }
                         catch (Exception ex)
                         {
-
+                            Log.GetIns().WriteErrorLog(ex, Log.LogType.Server);
                         }
                     }));
                 }
@@ -316,7 +315,7 @@ namespace ControllerLib.Business.Convert
                         }
                         catch (Exception ex)
                         {
-
+                            Log.GetIns().WriteErrorLog(ex, Log.LogType.Server);
                         }
                     }));
                 }
@@ -326,15 +325,33 @@ namespace ControllerLib.Business.Convert
                 Log.GetIns().WriteErrorLog(ex, Log.LogType.Server);
             }
         }
-        /// <summary>
-        /// Removal raises no CollectionChanged, so bound views go stale until some later Reset.
-        /// </summary>
         protected override void RemoveItem(int index)
         {
             try
             {
-                T item = this[index];
-                base.RemoveItem(index);
+                lock (LockRefresh)
+                {
+                    T item = this[index];
+                    base.RemoveItem(index);
+
+                    System.Windows.Application.Current.Dispatcher.InvokeAsync(new Action(() =>
+                    {
+                        try
+                        {
+                            lock (LockRefresh)
+                            {
+                                if (CollectionChanged != null)
+                                {
+                                    CollectionChanged(this, new NotifyCollectionChangedEventArgs(NotifyCollectionChangedAction.Remove, item, index));
+                                }
+                            }
+                        }
+                        catch (Exception ex)
+                        {
+                            Log.GetIns().WriteErrorLog(ex, Log.LogType.Server);
+                        }
+                    }));
+                }
             }
             catch (Exception ex)
             {
@@ -364,7 +381,7 @@ namespace ControllerLib.Business.Convert
                         }
                         catch (Exception ex)
                         {
-
+                            Log.GetIns().WriteErrorLog(ex, Log.LogType.Server);
                         }
                     }));
                 }

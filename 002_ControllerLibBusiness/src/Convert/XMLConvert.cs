@@ -26,9 +26,10 @@ namespace ControllerLib.Business.Convert
         {
             XmlSerializer xml = new XmlSerializer(typeof(T));
             //创建xml序列化的参数
-            Stream fs = new FileStream(Path, FileMode.Create);
-            xml.Serialize(fs, obj);
-            fs.Close();
+            using (Stream fs = new FileStream(Path, FileMode.Create))
+            {
+                xml.Serialize(fs, obj);
+            }
         }
 
         // XML File Convert Class

@@ -42,16 +42,18 @@ namespace ControllerLib.Business.Function
             {
                 if (!string.IsNullOrWhiteSpace(PCIP))
                 {
-                    Ping pingSend = new Ping();
-                    PingOptions options = new PingOptions();
-                    options.DontFragment = true;
-                    string data = "";
-                    byte[] buffer = Encoding.ASCII.GetBytes(data);
-                    int timeout = 500;  //超时时间
-                    PingReply reply = pingSend.Send(PCIP, timeout, buffer, options);
-                    if (reply.Status == IPStatus.Success)
-                        return true;
-                    return false;
+                    using (Ping pingSend = new Ping())
+                    {
+                        PingOptions options = new PingOptions();
+                        options.DontFragment = true;
+                        string data = "";
+                        byte[] buffer = Encoding.ASCII.GetBytes(data);
+                        int timeout = 500;  //超时时间
+                        PingReply reply = pingSend.Send(PCIP, timeout, buffer, options);
+                        if (reply.Status == IPStatus.Success)
+                            return true;
+                        return false;
+                    }
                 }
                 return false;
             }

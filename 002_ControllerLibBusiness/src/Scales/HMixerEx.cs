@@ -520,8 +520,9 @@ namespace ControllerLib.Business.Scales
 
                     }
                     // The write runs on a separate task so the caller is not blocked. The flag is
-                    // cleared and the countdown is started before the asynchronous write is
-                    // issued, which blocks new writes from the moment sending begins.
+                    // cleared before the task starts, which blocks new writes from then on; the
+                    // countdown is started before the asynchronous write is issued.
+                    isProcessWrite = false;
                     Task t1 = new Task(() =>
                     {
                         try
@@ -529,8 +530,6 @@ namespace ControllerLib.Business.Scales
                             arrLog = new ArrayList();
                             arrLog.Add($"开始写入工艺数据");
                             Log.GetIns().WriteReadmeLog(arrLog, Log.LogType.PLC, "Mixer");
-
-                            isProcessWrite = false;
 
                             //暂停写入工艺倒计时
                             DountdownProcess.Start();

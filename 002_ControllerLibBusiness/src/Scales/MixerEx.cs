@@ -210,8 +210,9 @@ namespace ControllerLib.Business.Scales
                     this.OpcuaSession.Create();
                 }
                 // The sampling thread starts while the session may still be connecting. It reads
-                // only model objects, which already exist at this point.
-                ThreadRealChart = new Thread(ChartThread);//创建线程
+                // only model objects, which already exist at this point. As a background thread
+                // it ends with the program.
+                ThreadRealChart = new Thread(ChartThread) { IsBackground = true };//创建线程
                 ThreadRealChart.Start();
                 // The pause dialog shares MixerValveState, so it shows the valve and door states
                 // that the subscription writes.
@@ -1327,6 +1328,10 @@ namespace ControllerLib.Business.Scales
                             }
                         }
                     }
+                    // The flag is cleared before the task starts, so that both the completion
+                    // handler and the timeout handler can set it again. While it is clear, further
+                    // ProcessWrite calls only log and return.
+                    isProcessWrite = false;
                     // The write runs on a new task so the caller does not wait for the request to
                     // go out. Its result arrives only through the completion and timeout handlers.
                     Task taskProcess = new Task(() =>
@@ -1336,11 +1341,6 @@ namespace ControllerLib.Business.Scales
                             arrLog = new ArrayList();
                             arrLog.Add("开始写入工艺数据");
                             Log.GetIns().WriteReadmeLog(arrLog, Log.LogType.Readme, "Mixer");
-                            // The flag is cleared before the countdown and the write start, so
-                            // that both the completion handler and the timeout handler can set it
-                            // again. While it is clear, further ProcessWrite calls only log and
-                            // return.
-                            isProcessWrite = false;
                             DountdownProcess.Start();
                             // The whole group is written in one request with handle 0. The outcome
                             // arrives in OpcuaGroupProcess_AsyncWriteComplete, or in the 5-second

@@ -279,7 +279,7 @@ namespace ControllerLib.Business.Scales
                             }
                             catch (Exception e)
                             {
-                                Log.GetIns().WriteErrorLog(e, Log.LogType.Debug);
+                                Log.GetIns().WriteErrorLog(e, Log.LogType.Error);
                             }
                         };
 

@@ -530,6 +530,9 @@ namespace ControllerLib.Business.Scales
                     Log.GetIns().WriteReadmeLog(arrLog, Common.Log.LogType.MainProcess, ScaleProperty.ScaleType.ToString());
                     return;
                 }
+                // The busy flag is set before the task starts, so a second call that comes before
+                // the task has run is turned away by the check above.
+                isMeasurementFlag = false;
                 System.Threading.Tasks.Task t2 = new System.Threading.Tasks.Task(() =>
                 {
                     try
@@ -537,10 +540,8 @@ namespace ControllerLib.Business.Scales
                         arrLog = new ArrayList();
                         arrLog.Add(string.Format("PC 开始写入计量旗标值{0}", value));
                         Log.GetIns().WriteReadmeLog(arrLog, Common.Log.LogType.MainProcess, ScaleProperty.ScaleType.ToString());
-                        // The busy flag is set inside the task, not before it starts, so two calls
-                        // close together can both pass the check above.
-                        isMeasurementFlag = false;
-                        DountdownMeasurementFlag.Start();
+                        // The value goes to the countdown so a timeout can rewrite the same value.
+                        DountdownMeasurementFlag.Start(value);
                         foreach (Item item in OpcuaGroupMeasurementFlag.Items)
                         {
                             // Byte 2 registers are 32-bit and need an Int32 boxed value; writing a
@@ -630,9 +631,11 @@ namespace ControllerLib.Business.Scales
                 // for the lost request.
                 isMeasurementFlag = true;
                 DountdownMeasurementFlag.Stop();
-                // The timeout path rewrites with value 1; the value of the timed-out call is not
-                // carried by this countdown.
-                MeasurementStart(1);
+                // The timeout path rewrites the value of the timed-out call, which the countdown
+                // carries.
+                short value;
+                short.TryParse(ActionEventArgs[0].ToString(), out value);
+                MeasurementStart(value);
             }
             catch (Exception ex)
             {
@@ -1341,13 +1344,12 @@ namespace ControllerLib.Business.Scales
                                     if (item.Byte == 2)
                                     {
                                         // Speed times use the item's own DecimalDigit and are
-                                        // parsed back to int, so the scaled result must be whole
-                                        // or int.Parse throws.
-                                        fd.HighSpeedTime = int.Parse(((int)item.Value / Math.Pow(10, item.DecimalDigit)).ToString());
+                                        // cut to whole seconds.
+                                        fd.HighSpeedTime = (int)((int)item.Value / Math.Pow(10, item.DecimalDigit));
                                     }
                                     else
                                     {
-                                        fd.HighSpeedTime = int.Parse(((short)item.Value / Math.Pow(10, item.DecimalDigit)).ToString());
+                                        fd.HighSpeedTime = (int)((short)item.Value / Math.Pow(10, item.DecimalDigit));
                                     }
 
                                     break;
@@ -1361,11 +1363,11 @@ namespace ControllerLib.Business.Scales
                                 {
                                     if (item.Byte == 2)
                                     {
-                                        fd.LowSpeedTime = int.Parse(((int)item.Value / Math.Pow(10, item.DecimalDigit)).ToString());
+                                        fd.LowSpeedTime = (int)((int)item.Value / Math.Pow(10, item.DecimalDigit));
                                     }
                                     else
                                     {
-                                        fd.LowSpeedTime = int.Parse(((short)item.Value / Math.Pow(10, item.DecimalDigit)).ToString());
+                                        fd.LowSpeedTime = (int)((short)item.Value / Math.Pow(10, item.DecimalDigit));
                                     }
 
                                     break;

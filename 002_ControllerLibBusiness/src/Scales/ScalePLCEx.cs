@@ -413,6 +413,11 @@ namespace ControllerLib.Business.Scales
                 //PC程序写入配方时要设定为ON,但配方写入时，写入完成时要返回数值，所以需要放在下方操作。
 
 
+                // The busy flag is cleared before the task starts. A second call that arrives
+                // while this write is still in flight is turned away by the check at the top of
+                // FormulaWrite. Only the completion handler, the timeout handler or ResetDispose
+                // set the flag back.
+                isFormulaWrite = false;
                 Task.Factory.StartNew(() =>
                 {
                     try
@@ -421,12 +426,6 @@ namespace ControllerLib.Business.Scales
                         arrLog.Add("开始写入配方数据");
                         Log.GetIns().WriteReadmeLog(arrLog, Log.LogType.BUSINESS, ScaleProperty.ScaleType.ToString());
 
-                        // The busy flag is cleared inside the task, just before the countdown
-                        // starts. A second call that arrives while this write is still in flight
-                        // is turned away by the check at the top of FormulaWrite. Only the
-                        // completion handler, the timeout handler or ResetDispose set the flag
-                        // back.
-                        isFormulaWrite = false;
                         // The countdown is started before the write is issued, so a write that
                         // never completes still ends in the timeout handler, which retries.
                         DountdownFormula.Start();
@@ -668,7 +667,7 @@ namespace ControllerLib.Business.Scales
                                 dicItemValues.Add(itemValue.ClientHandle, Double.Parse(((int)itemValue.Value / (double)Math.Pow(10, ScaleProperty.DecimalDigit)).ToString()));
                                 break;
                             default:
-                                dicItemValues.Add(itemValue.ClientHandle, int.Parse(((short)itemValue.Value / (double)Math.Pow(10, itemValue.DecimalDigit)).ToString()));
+                                dicItemValues.Add(itemValue.ClientHandle, (int)((short)itemValue.Value / (double)Math.Pow(10, itemValue.DecimalDigit)));
                                 break;
                         }
                     }
