@@ -481,7 +481,7 @@ namespace ControllerLib.Business.Component
                             // state update or work order details.
                             if (AlarmItem.Type == "1")
                             {
-                                if (HostScales.Count() > 0)
+                                if (HostScales.Count() > 0 && HostScales[0] != null)
                                 {
                                     // AlarmStateValues is updated through the WPF dispatcher, so
                                     // the write runs later on the UI thread and outside the alarm
@@ -518,7 +518,7 @@ namespace ControllerLib.Business.Component
                             }
                             else if (AlarmItem.Type == "2")
                             {
-                                if (HostScales.Count() > 1)
+                                if (HostScales.Count() > 1 && HostScales[1] != null)
                                 {
                                     Application.Current.Dispatcher.BeginInvoke(new Action(() =>
                                     {
@@ -543,7 +543,7 @@ namespace ControllerLib.Business.Component
                             }
                             else if (AlarmItem.Type == "3")
                             {
-                                if (HostScales.Count() > 2)
+                                if (HostScales.Count() > 2 && HostScales[2] != null)
                                 {
                                     Application.Current.Dispatcher.BeginInvoke(new Action(() =>
                                     {

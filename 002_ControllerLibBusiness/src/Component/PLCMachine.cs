@@ -665,7 +665,7 @@ namespace ControllerLib.Business.Component
                         // A formula reaches a scale only when their ScaleType values match. A
                         // formula with no matching host scale is logged and skipped, and the other
                         // formulas are still sent.
-                        Scales.ScaleEx scale = HostScales.Where(sp => sp.ScaleProperty.ScaleType == scaleFormula.ScaleType).FirstOrDefault();
+                        Scales.ScaleEx scale = HostScales.Where(sp => sp != null && sp.ScaleProperty.ScaleType == scaleFormula.ScaleType).FirstOrDefault();
                         //验证配方及称信息不为NULL
                         if (scale != null)
                         {
