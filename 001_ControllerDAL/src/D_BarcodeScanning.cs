@@ -59,9 +59,10 @@ namespace ControllerDAL
 	    DataTable dt = dbo.ExecuteDataTable(sb.ToString());
 	    if (dt.Rows.Count > 0)
 	    {
-	     // A barcode with no tank that has a channel on this machine is rejected with 92; the
-	     // loops below skip the rows of its other tanks.
-	     if (dt.Rows.Cast<DataRow>().All(r => int.Parse(r["BucketNo"].ToString()) == 0 || int.Parse(r["ChannelType"].ToString()) == 0))
+	     // Only the rows of tanks with a channel on this machine are used; a barcode with none
+	     // is rejected with 92.
+	     DataRow[] channelRows = dt.Rows.Cast<DataRow>().Where(r => int.Parse(r["BucketNo"].ToString()) != 0 && int.Parse(r["ChannelType"].ToString()) != 0).ToArray();
+	     if (channelRows.Length == 0)
 	     {
 	      ErrorNo = 92;//设备未配置贮料罐
 	     }
@@ -71,10 +72,8 @@ namespace ControllerDAL
 	      // other mode rejects reuse with 93.
 	      if (BarcodeCheckingType == "2")
 	      {
-	       foreach (DataRow item in dt.Rows)
+	       foreach (DataRow item in channelRows)
 	       {
-	        if (int.Parse(item["BucketNo"].ToString()) == 0 || int.Parse(item["ChannelType"].ToString()) == 0)
-	         continue;
 	        bsm = new BarcodeScanningModel();
 	        int ChannelType = int.Parse(item["ChannelType"].ToString());
 	        // ChannelType is a 1-based index into ScaleType: with "PW" and type 2, the letter is
@@ -95,10 +94,8 @@ namespace ControllerDAL
 	      // rejected with 94.
 	      if (!MaterialNeedExpDate)
 	      {
-	       foreach (DataRow item in dt.Rows)
+	       foreach (DataRow item in channelRows)
 	       {
-	        if (int.Parse(item["BucketNo"].ToString()) == 0 || int.Parse(item["ChannelType"].ToString()) == 0)
-	         continue;
 	        bsm = new BarcodeScanningModel();
 	        int ChannelType = int.Parse(item["ChannelType"].ToString());
 	        ChannelType = ScaleType.Substring(ChannelType - 1, 1) == "P" ? 1 : 3;//有可能是单秤单卸
@@ -113,10 +110,8 @@ namespace ControllerDAL
 	     }
 	     else//正常扫描
 	     {
-	      foreach (DataRow item in dt.Rows)
+	      foreach (DataRow item in channelRows)
 	      {
-	       if (int.Parse(item["BucketNo"].ToString()) == 0 || int.Parse(item["ChannelType"].ToString()) == 0)
-	        continue;
 	       bsm = new BarcodeScanningModel();
 	       int ChannelType = int.Parse(item["ChannelType"].ToString());
 	       ChannelType = ScaleType.Substring(ChannelType - 1, 1) == "P" ? 1 : 3;//有可能是单秤单卸
