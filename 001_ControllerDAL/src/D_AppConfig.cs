@@ -124,8 +124,8 @@ namespace ControllerDAL
 	  /// </summary>
 	  /// <param name="IOGroup"></param>
 	  /// <param name="pFilePath"></param>
-	  /// <param name="pDt"></param>
-	  public void WriteDtToXml(string IOGroup, string pFilePath, DataGridView pDt)
+	  /// <param name="dgv"></param>
+	  public void WriteDtToXml(string IOGroup, string pFilePath, DataGridView dgv)
 	  {
 	   try
 	   {
@@ -133,28 +133,27 @@ namespace ControllerDAL
 	    {
 	     XmlDocument xml = new XmlDocument();
 	     xml.Load(pFilePath);
-	     List<string> l = new List<string>();
 	     XmlNode nodeGroup = xml.SelectSingleNode("//IOGroup[@Name = '" + IOGroup + "']");
 	     if (nodeGroup != null)
 	     {
-	      for (int i = 0; i < pDt.Rows.Count; i++)
+	      for (int i = 0; i < dgv.Rows.Count; i++)
 	      {
 	       bool haveAddress = false;
 	       foreach (XmlElement element in nodeGroup)
 	       {
 	        // Handles are compared as integers, so "07" in the grid matches "7" in the file; a
 	        // non-numeric handle throws FormatException.
-	        if (int.Parse(pDt.Rows[i].Cells["ClientHandle"].Value.ToString()) == int.Parse(element.Attributes["ClientHandle"].Value))
+	        if (int.Parse(dgv.Rows[i].Cells["ClientHandle"].Value.ToString()) == int.Parse(element.Attributes["ClientHandle"].Value))
 	        {
 	         haveAddress = true;
 	         if (element.HasAttribute("Type"))//如果是开关量
 	         {
 	          // The cell must hold a bool for switch elements, otherwise the cast throws.
-	          element.Attributes["IOValue"].Value = (bool)pDt.Rows[i].Cells["IOValue"].Value ? "1" : "0";
+	          element.Attributes["IOValue"].Value = (bool)dgv.Rows[i].Cells["IOValue"].Value ? "1" : "0";
 	         }
 	         else
 	         {
-	          element.Attributes["IOValue"].Value = pDt.Rows[i].Cells["IOValue"].Value.ToString();
+	          element.Attributes["IOValue"].Value = dgv.Rows[i].Cells["IOValue"].Value.ToString();
 	         }
 	         break;
 	        }
@@ -165,9 +164,9 @@ namespace ControllerDAL
 	       if(!haveAddress)
 	       {
 	        XmlElement e = xml.CreateElement("Address");
-	        e.SetAttribute("ClientHandle", pDt.Rows[i].Cells["ClientHandle"].Value.ToString());
-	        e.SetAttribute("IOValue", pDt.Rows[i].Cells["IOValue"].Value.ToString());
-	        e.SetAttribute("IOName", pDt.Rows[i].Cells["IOName"].Value.ToString());
+	        e.SetAttribute("ClientHandle", dgv.Rows[i].Cells["ClientHandle"].Value.ToString());
+	        e.SetAttribute("IOValue", dgv.Rows[i].Cells["IOValue"].Value.ToString());
+	        e.SetAttribute("IOName", dgv.Rows[i].Cells["IOName"].Value.ToString());
 	        nodeGroup.AppendChild(e);
 	       }
 	      }

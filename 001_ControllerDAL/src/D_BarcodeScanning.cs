@@ -167,7 +167,6 @@ namespace ControllerDAL
 	    // An existing stock row means the barcode was booked before, so its quantity is added
 	    // again instead of inserting a new row.
 	    int count = int.Parse(dbo.ExecuteScalar(sb.ToString()).ToString());
-	    List<string> Barcodesql = new List<string>();
 	    if (count == 0)
 	    {
 	     sb.Clear();
@@ -182,7 +181,6 @@ namespace ControllerDAL
 	     // The barcode is marked used only after its stock row is inserted; the two statements run
 	     // separately, without a transaction.
 	     sb.AppendFormat("update Tanks.LineInventory.dbo.t_BAS_MaterialBarcode set BeUsed=1 where Barcode='{0}'", SqlEscape(mbm.Barcode));
-	     Barcodesql.Add(sb.ToString());
 	     dbo.ExecuteNonQuery(sb.ToString());
 	    }
 	    else
@@ -190,7 +188,6 @@ namespace ControllerDAL
 	     sb.Clear();
 	     // Each rescan adds one more unit weight to Qty and SignedQty and re-validates the row.
 	     sb.AppendFormat("update Tanks.LineInventory.dbo.t_BAS_BucketStock set Qty=ISNULL(Qty,0)+t1.UnitBarcodeWeight,SignedQty=ISNULL(SignedQty,0)+t1.UnitBarcodeWeight,Validflag=1 from Tanks.LineInventory.dbo.t_BAS_MaterialBarcode t1 where t_BAS_BucketStock.Barcode=t1.Barcode and t1.Barcode='{0}'", SqlEscape(mbm.Barcode));
-	     Barcodesql.Add(sb.ToString());
 	     dbo.ExecuteNonQuery(sb.ToString());
 	    }
 	   }

@@ -70,7 +70,7 @@ namespace ControllerDAL
 	    object o = dbo.ExecuteScalar(sb.ToString());
 	    // Returns true, meaning "changed", when the central change GUID has no local match; that
 	    // also covers an empty central table.
-	    result = (o != null && Convert.ToInt32(o) > 0) ? false : true;
+	    result = !(o != null && Convert.ToInt32(o) > 0);
 	   }
 	   catch
 	   {

@@ -37,9 +37,9 @@ namespace ControllerDAL
                     // Form, type, operator and time come from the shared operationlog, so every
                     // row gets the same values. Only the object, field and old and new values vary
                     // per item.
-                    strSql.AppendLine(string.Format(" '{0}','{1}','{2}','{3}','{4}','{5}','{6}','{7}')", Escape(operationlog.OperatingForm),
-                         Escape(operationlog.OperatingType), Escape(operationlog.Operator), Escape(item.OperatingContent), Escape(item.Field), Escape(item.OldValue),
-                         Escape(item.NewValue), operationlog.OperatingTime.ToString("yyyy-MM-dd HH:mm:ss")));
+                    strSql.AppendLine(string.Format(" '{0}','{1}','{2}','{3}','{4}','{5}','{6}','{7}')", SqlEscape(operationlog.OperatingForm),
+                         SqlEscape(operationlog.OperatingType), SqlEscape(operationlog.Operator), SqlEscape(item.OperatingContent), SqlEscape(item.Field), SqlEscape(item.OldValue),
+                         SqlEscape(item.NewValue), operationlog.OperatingTime.ToString("yyyy-MM-dd HH:mm:ss")));
                     list.Add(strSql.ToString());
                 }
                 // All inserts run in one transaction, so either every entry is saved or none is.
@@ -51,7 +51,7 @@ namespace ControllerDAL
             }
         }
 
-        private static string Escape(object value)
+        private static string SqlEscape(object value)
         {
             // Doubling each single quote keeps a value from ending its SQL string literal. A null
             // value yields null, which string.Format writes as an empty string, so the column gets
