@@ -1,7 +1,6 @@
 using System;
 using System.Xml;
 using System.Xml.Serialization;
-using System.Windows.Forms;
 using System.Xml.XPath;
 using System.Diagnostics;
 
