@@ -1,6 +1,5 @@
 using System.Windows;
 using System.Windows.Controls;
-using Microsoft.Win32;
 using System.Windows.Media.Imaging;
 
 
@@ -235,12 +234,7 @@ namespace CommonControl
         public static readonly DependencyProperty MixerDownRectProperty = DependencyProperty.Register(
       "MixerDownRect", typeof(Rect), typeof(ccMixer), new UIPropertyMetadata(new Rect(95, 60, 0, 0)));
 
-        /// <summary>
-        /// The CLR name has lost an "r" but the registered name is "MixerDownRect". Bindings and
-        /// styles use the registered name, and code that sets the property through the wrapper must
-        /// use MixeDownRect, so changing either name breaks one of the two callers.
-        /// </summary>
-        public Rect MixeDownRect
+        public Rect MixerDownRect
         {
             get { return (Rect)GetValue(MixerDownRectProperty); }
             set { SetValue(MixerDownRectProperty, value); }
