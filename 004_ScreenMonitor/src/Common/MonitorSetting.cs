@@ -148,9 +148,6 @@ namespace ScreenMonitor.Common
                 XmlElement root = doc.DocumentElement;
                 //获取所有配置节点
                 XmlNodeList xmlNodeList = root.GetElementsByTagName("MonitorScalesF");
-                // Only the node list is still needed; the nodes keep the document reachable, so
-                // this line does not free it.
-                doc = null;
                 //遍历节点
                 foreach (XmlNode xmlNode in xmlNodeList)
                 {
@@ -163,7 +160,7 @@ namespace ScreenMonitor.Common
 
                     // Every child node becomes a scale entry, so text between elements would also
                     // be read as an empty entry; comments are already dropped by IgnoreComments.
-                    XmlNodeList childXmlList = ((XmlElement)xmlNode).ChildNodes;
+                    XmlNodeList childXmlList = xmlNode.ChildNodes;
 
                     foreach (XmlNode scaleNode in childXmlList)
                     {
@@ -204,14 +201,13 @@ namespace ScreenMonitor.Common
                 XmlElement root = doc.DocumentElement;
                 //获取所有配置节点
                 XmlNodeList xmlNodeList = root.GetElementsByTagName("ScreenScales");
-                doc = null;
                 //遍历节点
                 foreach (XmlNode xmlNode in xmlNodeList)
                 {
                     screenScales.show = GetXmlValue(xmlNode, "show").ToUpper();
                     screenScales.num = GetXmlValue(xmlNode, "num");
                     screenScales.scalesMQTTList = new List<ScreenScalesMQTT>();
-                    XmlNodeList childXmlList = ((XmlElement)xmlNode).ChildNodes;
+                    XmlNodeList childXmlList = xmlNode.ChildNodes;
 
                     foreach (XmlNode scaleNode in childXmlList)
                     {

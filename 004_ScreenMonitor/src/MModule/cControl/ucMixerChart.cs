@@ -255,136 +255,130 @@ namespace ScreenMonitor.MModule.cControl
         {
             try
             {
-                try
+                // run code to update the data displayed
+                if (mixerWorkOrderNotify.WorkOrderNo != "" && mixerWorkOrderNotify.CurrentBatch > 0)
                 {
-                    // run code to update the data displayed
-                    if (mixerWorkOrderNotify.WorkOrderNo != "" && mixerWorkOrderNotify.CurrentBatch > 0)
+                    // A new batch number or a new work order starts the curves again. The
+                    // sample counter, the list and the X markers are reset, and the axes
+                    // return to the 0..window mapping. The new batch and order are then
+                    // stored, so the reset happens only once per change.
+                    if (mixerWorkOrderNotify.CurrentBatch != CurrentBatch || mixerWorkOrderNotify.WorkOrderNo != WorkOrderNo)
                     {
-                        // A new batch number or a new work order starts the curves again. The
-                        // sample counter, the list and the X markers are reset, and the axes
-                        // return to the 0..window mapping. The new batch and order are then
-                        // stored, so the reset happens only once per change.
-                        if (mixerWorkOrderNotify.CurrentBatch != CurrentBatch || mixerWorkOrderNotify.WorkOrderNo != WorkOrderNo)
+                        sort = 0;
+                        pXMax.Collection.Clear();
+                        pX2Max.Collection.Clear();
+                        pXMax.AppendAsync(Dispatcher, new MixerRealTimeParameterNotify() { OrderRank = 0, OrderRankTimeSpan = new System.TimeSpan(0, 0, ChartXYMaximum.Count() > 0 ? ChartXYMaximum[0] : 300) });
+                        pX2Max.AppendAsync(Dispatcher, new MixerRealTimeParameterNotify() { OrderRank = 0, OrderRankTimeSpan = new System.TimeSpan(0, 0, ChartXYMaximum.Count() > 0 ? ChartXYMaximum[0] : 300) });
+                        listmixerParams.Clear();
+                        // Each axis maps 0 to a zero TimeSpan and 1 to the window end (480 s),
+                        // the time of the marker that AppendAsync may add only later.
+                        TimeSpanAxis.SetConversion(0, new TimeSpan(0), 1, new System.TimeSpan(0, 0, ChartXYMaximum.Count() > 0 ? ChartXYMaximum[0] : 300));
+                        TimeSpanAxis1.SetConversion(0, new TimeSpan(0), 1, new System.TimeSpan(0, 0, ChartXYMaximum.Count() > 0 ? ChartXYMaximum[0] : 300));
+                        CurrentBatch = mixerWorkOrderNotify.CurrentBatch;
+                        WorkOrderNo = mixerWorkOrderNotify.WorkOrderNo;
+                    }
+                    // This is a sliding window. Once the list holds more than
+                    // ChartXYMaximum[0] points (480), the oldest point is dropped before a new
+                    // one is added. So after it fills, the list stays at 481 points.
+                    if (listmixerParams.Count > (ChartXYMaximum.Count() > 0 ? ChartXYMaximum[0] : 300))
+                    {
+                        listmixerParams.RemoveAt(0);
+                    }
+                    // OrderRank takes sort before the increment and the time takes it after,
+                    // so point n sits at n+1 seconds (the first point is at 1 s). Each point
+                    // is one second apart no matter how much real time passed between
+                    // work-order messages.
+                    // The readings are taken under the lock that the real-time handler
+                    // holds while it stores a message, so a point never mixes two messages.
+                    MixerRealTimeParameterNotify newp;
+                    lock (realTimeParameterNotify)
+                    {
+                        newp = new MixerRealTimeParameterNotify()
                         {
-                            sort = 0;
-                            pXMax.Collection.Clear();
-                            pX2Max.Collection.Clear();
-                            pXMax.AppendAsync(Dispatcher, new MixerRealTimeParameterNotify() { OrderRank = 0, OrderRankTimeSpan = new System.TimeSpan(0, 0, ChartXYMaximum.Count() > 0 ? ChartXYMaximum[0] : 300) });
-                            pX2Max.AppendAsync(Dispatcher, new MixerRealTimeParameterNotify() { OrderRank = 0, OrderRankTimeSpan = new System.TimeSpan(0, 0, ChartXYMaximum.Count() > 0 ? ChartXYMaximum[0] : 300) });
-                            listmixerParams.Clear();
-                            // Each axis maps 0 to a zero TimeSpan and 1 to the window end (480 s),
-                            // the time of the marker that AppendAsync may add only later.
-                            TimeSpanAxis.SetConversion(0, new TimeSpan(0), 1, new System.TimeSpan(0, 0, ChartXYMaximum.Count() > 0 ? ChartXYMaximum[0] : 300));
-                            TimeSpanAxis1.SetConversion(0, new TimeSpan(0), 1, new System.TimeSpan(0, 0, ChartXYMaximum.Count() > 0 ? ChartXYMaximum[0] : 300));
-                            CurrentBatch = mixerWorkOrderNotify.CurrentBatch;
-                            WorkOrderNo = mixerWorkOrderNotify.WorkOrderNo;
-                        }
-                        // This is a sliding window. Once the list holds more than
-                        // ChartXYMaximum[0] points (480), the oldest point is dropped before a new
-                        // one is added. So after it fills, the list stays at 481 points.
+                            OrderRank = sort++,
+                            OrderRankTimeSpan = new System.TimeSpan(0, 0, sort),
+                            ActCurrent = realTimeParameterNotify.ActCurrent,
+                            ActPower = realTimeParameterNotify.ActPower,
+                            ActPressure = realTimeParameterNotify.ActPressure,
+                            ActSpeed = realTimeParameterNotify.ActSpeed,
+                            ActTemp = realTimeParameterNotify.ActTemp
+                        };
+                    }
+                    listmixerParams.Add(newp);
+                    // Every tick the five sources are emptied and refilled from the whole
+                    // window. This keeps them in step with the list after RemoveAt has dropped
+                    // the oldest point.
+                    pCurrent.Collection.Clear();
+                    pPower.Collection.Clear();
+                    pPressure.Collection.Clear();
+                    pSpeed.Collection.Clear();
+                    pTemperature.Collection.Clear();
+
+                    pCurrent.AppendMany(listmixerParams);
+                    pPower.AppendMany(listmixerParams);
+                    pPressure.AppendMany(listmixerParams);
+                    pSpeed.AppendMany(listmixerParams);
+                    pTemperature.AppendMany(listmixerParams);
+                    if (listmixerParams.Count > 0)
+                    {
+                        // Once the window is full, the fixed X-extent markers are removed and
+                        // both axes map 0..1 to the first and last sample times, so the curves
+                        // scroll. For example, with 482 samples taken, the visible range runs
+                        // from 2 s to 482 s.
                         if (listmixerParams.Count > (ChartXYMaximum.Count() > 0 ? ChartXYMaximum[0] : 300))
                         {
-                            listmixerParams.RemoveAt(0);
+                            pXMax.Collection.Clear();
+                            pX2Max.Collection.Clear();
+                            TimeSpanAxis.SetConversion(0, listmixerParams.FirstOrDefault().OrderRankTimeSpan, 1, listmixerParams.LastOrDefault().OrderRankTimeSpan);
+                            TimeSpanAxis1.SetConversion(0, listmixerParams.FirstOrDefault().OrderRankTimeSpan, 1, listmixerParams.LastOrDefault().OrderRankTimeSpan);
                         }
-                        // OrderRank takes sort before the increment and the time takes it after,
-                        // so point n sits at n+1 seconds (the first point is at 1 s). Each point
-                        // is one second apart no matter how much real time passed between
-                        // work-order messages.
-                        // The readings are taken under the lock that the real-time handler
-                        // holds while it stores a message, so a point never mixes two messages.
-                        MixerRealTimeParameterNotify newp;
-                        lock (realTimeParameterNotify)
-                        {
-                            newp = new MixerRealTimeParameterNotify()
-                            {
-                                OrderRank = sort++,
-                                OrderRankTimeSpan = new System.TimeSpan(0, 0, sort),
-                                ActCurrent = realTimeParameterNotify.ActCurrent,
-                                ActPower = realTimeParameterNotify.ActPower,
-                                ActPressure = realTimeParameterNotify.ActPressure,
-                                ActSpeed = realTimeParameterNotify.ActSpeed,
-                                ActTemp = realTimeParameterNotify.ActTemp
-                            };
-                        }
-                        listmixerParams.Add(newp);
-                        // Every tick the five sources are emptied and refilled from the whole
-                        // window. This keeps them in step with the list after RemoveAt has dropped
-                        // the oldest point.
+                    }
+                    // Both viewports are refit after each update so the invisible extent
+                    // markers and the newest data stay in view.
+                    plotter.Viewport.FitToView();
+                    plotter2.Viewport.FitToView();
+                }
+                else
+                {
+                    // The clear happens only when there is data to remove. Repeated idle
+                    // messages therefore leave the chart alone instead of redoing the reset
+                    // every time.
+                    if (listmixerParams.Count > 0)
+                    {
+                        CurrentBatch = 0;
+                        WorkOrderNo = string.Empty;
+                        sort = 0;
+                        listmixerParams.Clear();
                         pCurrent.Collection.Clear();
                         pPower.Collection.Clear();
                         pPressure.Collection.Clear();
                         pSpeed.Collection.Clear();
                         pTemperature.Collection.Clear();
 
+                        // The list has just been cleared, so these calls append nothing. The
+                        // sources end up empty.
                         pCurrent.AppendMany(listmixerParams);
                         pPower.AppendMany(listmixerParams);
                         pPressure.AppendMany(listmixerParams);
                         pSpeed.AppendMany(listmixerParams);
                         pTemperature.AppendMany(listmixerParams);
-                        if (listmixerParams.Count > 0)
-                        {
-                            // Once the window is full, the fixed X-extent markers are removed and
-                            // both axes map 0..1 to the first and last sample times, so the curves
-                            // scroll. For example, with 482 samples taken, the visible range runs
-                            // from 2 s to 482 s.
-                            if (listmixerParams.Count > (ChartXYMaximum.Count() > 0 ? ChartXYMaximum[0] : 300))
-                            {
-                                pXMax.Collection.Clear();
-                                pX2Max.Collection.Clear();
-                                TimeSpanAxis.SetConversion(0, listmixerParams.FirstOrDefault().OrderRankTimeSpan, 1, listmixerParams.LastOrDefault().OrderRankTimeSpan);
-                                TimeSpanAxis1.SetConversion(0, listmixerParams.FirstOrDefault().OrderRankTimeSpan, 1, listmixerParams.LastOrDefault().OrderRankTimeSpan);
-                            }
-                        }
-                        // Both viewports are refit after each update so the invisible extent
-                        // markers and the newest data stay in view.
+
+                        pXMax.Collection.Clear();
+                        pX2Max.Collection.Clear();
+                        // 起点坐标
+                        pXMax.AppendAsync(Dispatcher, new MixerRealTimeParameterNotify() { OrderRank = 0, OrderRankTimeSpan = new System.TimeSpan(0, 0, ChartXYMaximum.Count() > 0 ? ChartXYMaximum[0] : 300) });
+                        // 添加终点，这个非常重要
+                        pX2Max.AppendAsync(Dispatcher, new MixerRealTimeParameterNotify() { OrderRank = 0, OrderRankTimeSpan = new System.TimeSpan(0, 0, ChartXYMaximum.Count() > 0 ? ChartXYMaximum[0] : 300) });
+                        TimeSpanAxis.SetConversion(0, new TimeSpan(0), 1, new System.TimeSpan(0, 0, ChartXYMaximum.Count() > 0 ? ChartXYMaximum[0] : 300));
+                        TimeSpanAxis1.SetConversion(0, new TimeSpan(0), 1, new System.TimeSpan(0, 0, ChartXYMaximum.Count() > 0 ? ChartXYMaximum[0] : 300));
                         plotter.Viewport.FitToView();
                         plotter2.Viewport.FitToView();
                     }
-                    else
-                    {
-                        // The clear happens only when there is data to remove. Repeated idle
-                        // messages therefore leave the chart alone instead of redoing the reset
-                        // every time.
-                        if (listmixerParams.Count > 0)
-                        {
-                            CurrentBatch = 0;
-                            WorkOrderNo = string.Empty;
-                            sort = 0;
-                            listmixerParams.Clear();
-                            pCurrent.Collection.Clear();
-                            pPower.Collection.Clear();
-                            pPressure.Collection.Clear();
-                            pSpeed.Collection.Clear();
-                            pTemperature.Collection.Clear();
-
-                            // The list has just been cleared, so these calls append nothing. The
-                            // sources end up empty.
-                            pCurrent.AppendMany(listmixerParams);
-                            pPower.AppendMany(listmixerParams);
-                            pPressure.AppendMany(listmixerParams);
-                            pSpeed.AppendMany(listmixerParams);
-                            pTemperature.AppendMany(listmixerParams);
-
-                            pXMax.Collection.Clear();
-                            pX2Max.Collection.Clear();
-                            // 起点坐标
-                            pXMax.AppendAsync(Dispatcher, new MixerRealTimeParameterNotify() { OrderRank = 0, OrderRankTimeSpan = new System.TimeSpan(0, 0, ChartXYMaximum.Count() > 0 ? ChartXYMaximum[0] : 300) });
-                            // 添加终点，这个非常重要
-                            pX2Max.AppendAsync(Dispatcher, new MixerRealTimeParameterNotify() { OrderRank = 0, OrderRankTimeSpan = new System.TimeSpan(0, 0, ChartXYMaximum.Count() > 0 ? ChartXYMaximum[0] : 300) });
-                            TimeSpanAxis.SetConversion(0, new TimeSpan(0), 1, new System.TimeSpan(0, 0, ChartXYMaximum.Count() > 0 ? ChartXYMaximum[0] : 300));
-                            TimeSpanAxis1.SetConversion(0, new TimeSpan(0), 1, new System.TimeSpan(0, 0, ChartXYMaximum.Count() > 0 ? ChartXYMaximum[0] : 300));
-                            plotter.Viewport.FitToView();
-                            plotter2.Viewport.FitToView();
-                        }
-                    }
-                }
-                catch (Exception ex)
-                {
-                    global::Common.Log.GetIns().WriteErrorLog(ex);
                 }
             }
-            finally
+            catch (Exception ex)
             {
+                global::Common.Log.GetIns().WriteErrorLog(ex);
             }
         }
         /// <summary>
@@ -398,10 +392,8 @@ namespace ScreenMonitor.MModule.cControl
                 // 将指定的 JSON 反序列化为对象
                 JsonSerializer js = new JsonSerializer();
                 StringReader msr = new StringReader(SubMsg);
-                object obj = js.Deserialize(new JsonTextReader(msr), typeof(MixerMonitor));
-                MixerMonitor p = obj as MixerMonitor;
-                // A payload that deserializes to null, or to a type other than MixerMonitor,
-                // leaves the previous readings in place.
+                MixerMonitor p = js.Deserialize<MixerMonitor>(new JsonTextReader(msr));
+                // A payload that deserializes to null leaves the previous readings in place.
                 if (null != p)
                 lock (realTimeParameterNotify)
                 {
@@ -435,8 +427,7 @@ namespace ScreenMonitor.MModule.cControl
                 // 将指定的 JSON 反序列化为对象
                 JsonSerializer js = new JsonSerializer();
                 StringReader msr = new StringReader(SubMsg);
-                object obj = js.Deserialize(new JsonTextReader(msr), typeof(RubberModel));
-                RubberModel p = obj as RubberModel;
+                RubberModel p = js.Deserialize<RubberModel>(new JsonTextReader(msr));
                 // A message that cannot be read as a RubberModel leaves the stored work order
                 // unchanged and triggers no plot.
                 if (null != p)

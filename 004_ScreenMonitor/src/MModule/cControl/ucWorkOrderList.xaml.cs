@@ -168,8 +168,7 @@ namespace ScreenMonitor.MModule.cControl
                 System.IO.StringReader stringReader = new System.IO.StringReader(SubMsg);
                 // The payload must be a JSON array of work orders; any other shape throws and is
                 // logged by the outer catch, leaving the grid unchanged.
-                object jsonObj = serializer.Deserialize(new JsonTextReader(stringReader), typeof(List<WorkOrderModel>));
-                List<WorkOrderModel> WorkOrderModels = jsonObj as List<WorkOrderModel>;
+                List<WorkOrderModel> WorkOrderModels = serializer.Deserialize<List<WorkOrderModel>>(new JsonTextReader(stringReader));
                 // ObservableCollection may only be changed on the thread that owns the grid, hence
                 // the dispatcher call.
                 this.dgWorkOrderlist.Dispatcher.BeginInvoke(new Action(() =>
