@@ -38,7 +38,7 @@ namespace ControllerLib.Business.Convert
                     _synchronizationContext.Post(RaiseCollectionChanged, e);
                 }
             }
-            catch (Exception ex)
+            catch (Exception)
             {
 
             }
@@ -70,7 +70,7 @@ namespace ControllerLib.Business.Convert
                     _synchronizationContext.Post(RaisePropertyChanged, e);
                 }
             }
-            catch (Exception ex)
+            catch (Exception)
             {
 
             }
@@ -126,7 +126,7 @@ namespace ControllerLib.Business.Convert
                     return "";
                 }
             }
-            catch (Exception ex)
+            catch (Exception)
             {
                 return "";
             }
@@ -166,7 +166,7 @@ namespace ControllerLib.Business.Convert
                     return false;
                 }
             }
-            catch (Exception ex)
+            catch (Exception)
             {
                 return false;
             }
@@ -439,7 +439,7 @@ namespace ControllerLib.Business.Convert
                     return null;
                 }
             }
-            catch (Exception ex)
+            catch (Exception)
             {
                 return null;
             }

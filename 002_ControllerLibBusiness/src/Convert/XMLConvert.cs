@@ -16,7 +16,6 @@ namespace ControllerLib.Business.Convert
                 xml.Serialize(ms, obj);
                 ms.Seek(0, SeekOrigin.Begin);
                 retval = xml.Deserialize(ms);
-                ms.Close();
             }
             return (T)retval;
         }
@@ -38,8 +37,7 @@ namespace ControllerLib.Business.Convert
             object retval;
             //创建xml序列化格式来读取XML文档
             XmlSerializer xml = new XmlSerializer(typeof(T));
-            string pth = Path;
-            using (FileStream fs = new FileStream(pth, FileMode.Open))
+            using (FileStream fs = new FileStream(Path, FileMode.Open))
             {
                 retval = xml.Deserialize(fs);
             }
