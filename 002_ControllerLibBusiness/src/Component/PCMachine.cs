@@ -113,7 +113,15 @@ namespace ControllerLib.Business.Component
         private object lockScaleALLSectionDischargeComplete = new object();
         private object lockStart = new object();
         private object HandshakeSubscription = new object();//订阅锁 防止重复
+        /// <summary>
+        /// Count of consecutive failed reachability checks of the remote database host; any
+        /// successful check resets it to zero.
+        /// </summary>
         private int DbError = 0;//数据库链接错误计数
+        /// <summary>
+        /// Becomes true only after more than five consecutive failures and false again after one
+        /// success, so a single dropped check does not raise the alarm.
+        /// </summary>
         private bool DatabaseConnectionError = false;//数据库链接错误
         #endregion
 

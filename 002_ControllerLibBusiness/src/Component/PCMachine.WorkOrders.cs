@@ -35,22 +35,8 @@ namespace ControllerLib.Business.Component
     /// Machine controller that keeps the production order queue and silo stock lists and publishes
     /// machine, scale, order, stock and alarm status over MQTT once a second.
     /// </summary>
-    public class PCMachine: CustomMachine
+    public partial class PCMachine : CustomMachine
     {
-        protected ICClient icmqttRealTime;
-        private IOpcuaSession MachineOpcuaSession = null;
-        private IOpcuaGroup ZJGroupAlarm = null;
-        /// <summary>
-        /// Count of consecutive failed reachability checks of the remote database host; any
-        /// successful check resets it to zero.
-        /// </summary>
-        private int DbError = 0;
-        /// <summary>
-        /// Becomes true only after more than five consecutive failures and false again after one
-        /// success, so a single dropped check does not raise the alarm.
-        /// </summary>
-        private bool DatabaseConnectionError = false;
-
         #region 工单管理
         /// <summary>
         /// 更新当前工单批次
